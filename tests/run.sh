@@ -9,7 +9,6 @@ cc -DVERSION='"1.0"' -o $tmp/old.exe stubs/Gemini.c && cc -DVERSION='"2.0"' -o $
 python3 stubs/update_server.py $port $tmp/srv 2>/dev/null &
 until (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.1; done
 
-# restart goes last: the Gemini it starts would be found running by the tests after it.
 # run ANSWERS [ARGS]: the updater beside a Gemini.exe 1.0 in the test's folder, the answers on its input
 run() {
     printf "$1" | MONO_IOMAP=all http_proxy=${proxy:-http://127.0.0.1:$port} mono $dir/GeminiUpdater.exe "${@:2}" > $dir/out 2>&1
@@ -50,6 +49,7 @@ no_download() {
 }
 
 passed=0 failed=0
+# restart goes last: the Gemini it starts would be found running by the tests after it.
 for name in up_to_date declined update no_gemini no_argument unreachable no_download restart; do
     dir=$tmp/$name; mkdir $dir; cp src/bin/Debug/net48/GeminiUpdater.exe $dir; cp $tmp/old.exe $dir/Gemini.exe
     bad=0; $name
