@@ -99,7 +99,7 @@ namespace GeminiUpdater
             WebClient web = new WebClient();
             try
             {
-                web.DownloadFile(new Uri("http://updates.example/Gemini/Gemini.exe"), currentDirectory + "Gemini.exe");
+                File.WriteAllBytes(currentDirectory + "Gemini.exe", web.DownloadData(new Uri("http://updates.example/Gemini/Gemini.exe")));
                 DownloadComplete();
             }
             catch

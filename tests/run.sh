@@ -45,7 +45,7 @@ unreachable() {
 }
 no_download() {
     mv $served $tmp/new.exe; run 'Y\n\n' 1.0; mv $tmp/new.exe $served
-    expect says "An unexpected error occurred during the update."
+    expect says "An unexpected error occurred during the update."; expect cmp -s $dir/Gemini.exe $tmp/old.exe
 }
 
 passed=0 failed=0
