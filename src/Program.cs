@@ -80,7 +80,10 @@ namespace GeminiUpdater
                 {
                     try
                     {
-                        p.Kill();
+                        if (!p.HasExited)
+                        {
+                            p.Kill();
+                        }
                         p.WaitForExit();
                     }
                     catch

@@ -10,12 +10,14 @@ python3 stubs/update_server.py $port $tmp/srv 2>/dev/null &
 until (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.1; done
 
 # run ANSWERS [ARGS]: the updater beside a Gemini.exe 1.0 in the test's folder, the answers on its input
+# (ANSWERS -: the run's own input)
 run() {
-    printf "$1" | MONO_IOMAP=all http_proxy=${proxy:-http://127.0.0.1:$port} mono $dir/GeminiUpdater.exe "${@:2}" > $dir/out 2>&1
+    { [ "$1" = - ] && cat || printf "$1"; } | MONO_IOMAP=all http_proxy=${proxy:-http://127.0.0.1:$port} mono $dir/GeminiUpdater.exe "${@:2}" > $dir/out 2>&1
     rc=$?
 }
 expect() { "$@" || { echo "FAIL: $name: $*"; bad=1; }; }
 says() { grep -qxF "$1" $dir/out; }
+await() { for i in {1..50}; do says "$1" && return; sleep 0.1; done; false; }
 
 up_to_date() { run '\n' 2.0; expect says "Current version is up to date."; expect [ $rc = 1 ]; }
 declined() {
@@ -30,11 +32,14 @@ update() {
     expect says "One or more instances of Gemini are still running."
     expect cmp -s $dir/Gemini.exe $served
     expect says "Gemini has been updated to version 2.0."; expect says "Thank you for using Gemini!"
+    # the user closes Gemini before pressing ENTER
+    cp $tmp/old.exe $dir/Gemini.exe; : > $dir/out; $dir/Gemini.exe > /dev/null & gemini=$!
+    { printf 'Y\n'; await "Ensure that all data is saved, then press ENTER to continue."; kill $gemini; printf '\nN\n\n'; } | run - 1.0
+    expect cmp -s $dir/Gemini.exe $served
 }
 restart() {
     run 'Y\nY\n' 1.0
-    for i in {1..50}; do says "Gemini 2.0 is running." && break; sleep 0.1; done
-    expect says "Gemini 2.0 is running."
+    expect await "Gemini 2.0 is running."
 }
 no_gemini() { rm $dir/Gemini.exe; run '\n' 1.0; expect says "Gemini.exe not found in executing directory."; }
 no_argument() { run ''; expect [ $rc = 1 ]; expect [ ! -s $dir/out ]; }
