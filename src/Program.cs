@@ -59,9 +59,12 @@ namespace GeminiUpdater
                     ExitMessage("Current version is up to date.");
                 }
             }
-            catch
+            catch (WebException)
             {
                 ExitMessage("Failed to connect to online server.", "Please ensure that your computer is connected to the internet.");
+            }
+            catch
+            {
             }
 
             ExitMessage("An unexpected error occurred during the update.");
